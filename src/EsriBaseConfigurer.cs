@@ -5,9 +5,6 @@ using Lantedor.Diagnostics.Logging;
 using Lantedor.Mapping;
 using Lantedor.Mapping.Interface;
 using Lantedor.Mapping.Interface.Layers;
-using Lantedor.Mapping.Map;
-using Lantedor.Mapping.MapItems;
-using Lantedor.Platform.Maps.Layers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,7 +59,7 @@ namespace Lantedor.Platform.Maps.Configuration
         }
 
         /// <inheritdoc />
-        public abstract Task<List<OrderedEsriLayer>> GetLayers(List<OrderedMapTreeItem> maps);
+        public virtual Task<List<OrderedEsriLayer>> GetLayers(List<OrderedMapTreeItem> maps) => Task.FromResult(new List<OrderedEsriLayer>());
         
 
         #endregion
@@ -507,7 +504,7 @@ namespace Lantedor.Platform.Maps.Configuration
         /// <param name="path">The path.</param>
         /// <param name="type"></param>
         /// <returns></returns>
-        protected MapTreeItem CreateMap(IMapTreeItem parent,string id ,string name, string path, MapTreeItemType type)
+        protected MapTreeItem CreateMap(IMapTreeItem parent,string id ,string name, string path, MapTreeItemType type = MapTreeItemType.Map)
         {
             var result = CreateBaseMapTreeItem(parent, id, name, path, type);
             SubscribeToMapTreeItem(result);

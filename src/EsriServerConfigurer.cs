@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Esri.ArcGISRuntime.ArcGISServices;
 using Esri.ArcGISRuntime.Layers;
-using Lantedor.Diagnostics;
 using Lantedor.Diagnostics.Logging;
 using Lantedor.Mapping;
 using Lantedor.Mapping.Engine.ESRI;
