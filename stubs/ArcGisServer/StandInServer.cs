@@ -54,19 +54,33 @@ namespace ArcGisServer
         public static StandInServer Start(string dataFolder, string url)
         {
             var uri = new Uri(url);
-            if (uri.Port == 0)
+            for (var attempt = 1; ; attempt++)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                url = $"{uri.Scheme}://{uri.Host}:{((IPEndPoint)probe.LocalEndpoint).Port}";
-                probe.Stop();
-            }
+                var server = new StandInServer(dataFolder, uri.Port == 0 ? $"{uri.Scheme}://{uri.Host}:{FreePort()}" : url);
+                server.m_listener.Prefixes.Add(server.Url + "/");
+                try
+                {
+                    server.m_listener.Start();
+                }
+                catch (HttpListenerException) when (uri.Port == 0 && attempt < 5)
+                {
+                    // Another process took the free port first.
+                    server.m_listener.Close();
+                    continue;
+                }
 
-            var server = new StandInServer(dataFolder, url);
-            server.m_listener.Prefixes.Add(server.Url + "/");
-            server.m_listener.Start();
-            Task.Run(server.Listen);
-            return server;
+                Task.Run(server.Listen);
+                return server;
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Dispose()
