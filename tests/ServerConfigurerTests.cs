@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
+using ArcGisServer;
 using Lantedor.Mapping;
 using Lantedor.Mapping.Interface;
 using Lantedor.Platform.Maps.Configuration;
@@ -51,10 +50,7 @@ namespace Lantedor.Platform.Maps.Tests
         [Fact]
         public async Task GetFolderTree_GivesAnErrorItemWhenTheServerCantBeReached()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var closed = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/arcgis/rest/services";
-            probe.Stop();
+            var closed = $"http://127.0.0.1:{StandInServer.FreePort()}/arcgis/rest/services";
 
             var item = Assert.Single(await Create(closed).GetFolderTree());
             Assert.Equal(MapTreeItemType.ErrorLocalization, item.Type);

@@ -74,7 +74,10 @@ namespace ArcGisServer
             }
         }
 
-        private static int FreePort()
+        /// <summary>
+        ///     A loopback port that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -20,7 +20,7 @@ namespace Esri.ArcGISRuntime.Layers
         public override async Task InitializeAsync()
         {
             await base.InitializeAsync().ConfigureAwait(false);
-            if (ServiceInfo["tileInfo"] == null || ServiceInfo["tileInfo"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
+            if (!(ServiceInfo["tileInfo"] is Newtonsoft.Json.Linq.JObject))
             {
                 throw new InvalidOperationException($"{ServiceUri} has no tile cache.");
             }
