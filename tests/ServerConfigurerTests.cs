@@ -37,7 +37,7 @@ namespace Lantedor.Platform.Maps.Tests
         [Fact]
         public async Task GetFolderTree_GivesFoldersAndMapAndFeatureServices()
         {
-            var tree = (await Create(m_standIn.Services + "/").GetFolderTree()).ToList();
+            var tree = (await Create(m_standIn.Server.Url + "/arcgis/rest/").GetFolderTree()).ToList();
 
             Assert.Equal("Utilities(Sewer(Sewer/Drains) Utilities/Water) Transport World", MapConfigurerTests.Tree(tree));
             var utilities = tree[0];

@@ -151,6 +151,8 @@ namespace ArcGisServer
 
         private JToken Route(string path, NameValueCollection parameters)
         {
+            // ArcGIS Server answers its /rest address with the services directory's root.
+            path = path.Equals("/arcgis/rest", StringComparison.OrdinalIgnoreCase) ? ServicesPath : path;
             switch (path)
             {
                 case "/arcgis/rest/info":
