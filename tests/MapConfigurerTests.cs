@@ -77,8 +77,5 @@ namespace Lantedor.Platform.Maps.Tests
             Assert.Null(layers[0].Layer.SubLayers);
             Assert.Equal("0 !1 2 3", Visibility(layers[1].Layer.SubLayers));
         }
-
-        internal static string Tree(IEnumerable<IMapTreeItem> items) =>
-            string.Join(" ", items.Select(i => i.Title + (i.Items.Count > 0 ? $"({Tree(i.Items)})" : "")));
     }
 }

@@ -91,7 +91,7 @@ namespace Lantedor.Platform.Maps.Tests
             await configurer.PopulateLayers(zoning);
             await configurer.PopulateLayers(zoning);
 
-            Assert.Equal("World(Countries Capitals) Transport(Roads(Highways) Rail) Parcels Water", MapConfigurerTests.Tree(zoning.Items));
+            Assert.Equal("World(Countries Capitals) Transport(Roads(Highways) Rail) Parcels Water", Tree(zoning.Items));
             Assert.Equal(new[] { true, true, false, true }, zoning.Items.Select(i => i.IsChecked));
             Assert.Equal(new[] { true, false, true }, new[] { zoning.Items[1].Items[0], zoning.Items[1].Items[0].Items[0], zoning.Items[1].Items[1] }.Select(i => i.IsChecked));
             Assert.True(zoning.Items[1].IsPartialChecked);
@@ -101,7 +101,7 @@ namespace Lantedor.Platform.Maps.Tests
             var airports = (MapTreeItem)restored[1];
             airports.IsExpanded = true;
             await Until(() => airports.Items.Count > 0);
-            Assert.Equal("Drains(Drains)", MapConfigurerTests.Tree(airports.Items));
+            Assert.Equal("Drains(Drains)", Tree(airports.Items));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Lantedor.Platform.Maps.Tests
         {
             var tree = (await Create(m_standIn.Server.Url + "/arcgis/rest/").GetFolderTree()).ToList();
 
-            Assert.Equal("Utilities(Sewer(Sewer/Drains) Utilities/Water) Transport World", MapConfigurerTests.Tree(tree));
+            Assert.Equal("Utilities(Sewer(Sewer/Drains) Utilities/Water) Transport World", Tree(tree));
             var utilities = tree[0];
             Assert.Equal(MapTreeItemType.Folder, utilities.Type);
             Assert.Equal(m_standIn.Services + "/Utilities/Sewer/Drains/MapServer", utilities.Items[0].Items[0].Path);
@@ -65,7 +65,7 @@ namespace Lantedor.Platform.Maps.Tests
 
             var tree = (await configurer.GetFolderTreeForItems(saved)).ToList();
 
-            Assert.Equal("Utilities(Sewer(Sewer/Drains) Utilities/Water) Transport", MapConfigurerTests.Tree(tree));
+            Assert.Equal("Utilities(Sewer(Sewer/Drains) Utilities/Water) Transport", Tree(tree));
             var (utilities, transport) = (tree[0], tree[1]);
             Assert.Equal((true, false), (utilities.Items[1].IsChecked, utilities.Items[1].IsPartialChecked));
             Assert.Equal((true, true), (transport.IsChecked, transport.IsPartialChecked));
@@ -75,7 +75,7 @@ namespace Lantedor.Platform.Maps.Tests
 
             Assert.Equal(new[] { 100, 200 }, layers.Select(i => i.Index));
             Assert.Equal(new[] { transport.Path, utilities.Items[1].Path }, layers.Select(i => i.Layer.Url));
-            Assert.Equal("Roads(Highways Streets) Rail", MapConfigurerTests.Tree(transport.Items));
+            Assert.Equal("Roads(Highways Streets) Rail", Tree(transport.Items));
             Assert.Equal("0 !1 2 3", Visibility(layers[0].Layer.SubLayers));
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ArcGisServer;
 using Lantedor.Mapping;
+using Lantedor.Mapping.Interface;
 using Lantedor.Mapping.Interface.Layers;
 
 namespace Lantedor.Platform.Maps.Tests
@@ -53,5 +54,11 @@ namespace Lantedor.Platform.Maps.Tests
         };
 
         public static string Visibility(List<VisibleLayer> layers) => string.Join(" ", layers.Select(i => (i.IsVisible ? "" : "!") + i.Id));
+
+        /// <summary>
+        ///     The titles of a tree, each item's children in brackets after it.
+        /// </summary>
+        public static string Tree(IEnumerable<IMapTreeItem> items) =>
+            string.Join(" ", items.Select(i => i.Title + (i.Items.Count > 0 ? $"({Tree(i.Items)})" : "")));
     }
 }
