@@ -42,9 +42,7 @@ namespace Lantedor.Platform.Maps.Configuration
                 return MapProviderConnectionState.Failed;
             }
 
-            // The server URL is passed as the first NetworkCredential argument, in the position
-            // normally used for the user name.
-            var client = CreateWebClient(new NetworkCredential(serverUrl, username, password));
+            var client = CreateWebClient(new NetworkCredential(username, password));
 
             //First we need to create a token
             var token = await GenerateToken(serverUrl, username, password, Logger);

@@ -92,7 +92,7 @@ namespace Lantedor.Platform.Maps.Configuration
 
             using (await s_portalAccessLock.LockAsync())
             {
-                return await TryCreatePortal(username, password);
+                return await TryCreatePortal(serverUrl, username, password);
             }
         }
 
@@ -349,6 +349,8 @@ namespace Lantedor.Platform.Maps.Configuration
                             {
                                 isDisplayed = sub.IsVisible;
                             }
+                            // The layer keeps only its own saved sublayers.
+                            subLayers = sub?.SubLayers;
                         }
 
                         layers.Add(new OrderedEsriLayer(count, new EsriLayer()
@@ -453,7 +455,7 @@ namespace Lantedor.Platform.Maps.Configuration
                 ArcGISPortal portal = null;
                 try
                 {
-                    var result = await Authenticate(username, password);
+                    var result = await Authenticate(ServerUrl, username, password);
 
                     // The portal is opened only after a credential was added to IdentityManager.
                     // TooManyLogins and Offline both leave it null.
@@ -477,20 +479,20 @@ namespace Lantedor.Platform.Maps.Configuration
             }
         }
 
-        private async Task<MapProviderConnectionState> TryCreatePortal(string username, string password, bool useAuthentication = true)
+        private async Task<MapProviderConnectionState> TryCreatePortal(string serverUrl, string username, string password, bool useAuthentication = true)
         {
             if (useAuthentication && !string.IsNullOrWhiteSpace(username) && !string.IsNullOrWhiteSpace(password))
             {
                 try
                 {
-                    var result = await Authenticate(username, password);
+                    var result = await Authenticate(serverUrl, username, password);
                     if (result != MapProviderConnectionState.Online)
                     {
                         return result;
                     }
 
                     // Method used to connect users to ARCGIS without generating the token to correct ServerUrl update.
-                    var portal = await ArcGISPortal.CreateAsync(new Uri(ServerUrl));
+                    var portal = await ArcGISPortal.CreateAsync(new Uri(serverUrl));
 
                     // More valid but more exhaustive method:
                     // We have observed that just filling the portal correctly is not enough to ensure that the data is accessible.
@@ -512,7 +514,7 @@ namespace Lantedor.Platform.Maps.Configuration
                 }
                 catch (Exception ex)
                 {
-                    Logger.TraceError(ex, $"Error while CreatePortal. Authentication failed to {ServerUrl}.");
+                    Logger.TraceError(ex, $"Error while CreatePortal. Authentication failed to {serverUrl}.");
                     // Any exception while creating or searching the portal is reported as Offline.
                     return MapProviderConnectionState.Offline;
                 }
@@ -523,7 +525,7 @@ namespace Lantedor.Platform.Maps.Configuration
             }
         }
 
-        private async Task<MapProviderConnectionState> Authenticate(string username, string password)
+        private async Task<MapProviderConnectionState> Authenticate(string serverUrl, string username, string password)
         {
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
             {
@@ -531,7 +533,7 @@ namespace Lantedor.Platform.Maps.Configuration
                 {
                     // The generated credential is registered with the shared IdentityManager, so
                     // later portal and layer requests to this server can use it.
-                    var credential = await IdentityManager.Current.GenerateCredentialAsync(ServerUrl, username, password);
+                    var credential = await IdentityManager.Current.GenerateCredentialAsync(serverUrl, username, password);
                     IdentityManager.Current.AddCredential(credential);
                     return MapProviderConnectionState.Online;
                 }
@@ -545,7 +547,7 @@ namespace Lantedor.Platform.Maps.Configuration
                         return MapProviderConnectionState.TooManyLogins;
                     }
 
-                    Logger.TraceError(ex, $"Authentication failed to {ServerUrl}. Could not log in using username {username} and the provided password. Please check credentials.");
+                    Logger.TraceError(ex, $"Authentication failed to {serverUrl}. Could not log in using username {username} and the provided password. Please check credentials.");
 
                     return MapProviderConnectionState.Offline;
                 }

@@ -531,10 +531,7 @@ namespace Lantedor.Platform.Maps.Configuration
                         string folderName = (string)treeFolder;
                         MapTreeItem mapFolder = CreateFolder(folder, folderName);
                         folder.Add(mapFolder);
-                        // Subfolders are filled with GetFolderTree, not GetFolderTreeForMaps, so
-                        // saved selections are restored only at this folder level and not in
-                        // deeper folders.
-                        taskList.Add(GetFolderTree(mapFolder));
+                        taskList.Add(GetFolderTreeForMaps(mapFolder, maps));
                         mapFolder.UpdateCheckState();
                     }
 
@@ -593,6 +590,7 @@ namespace Lantedor.Platform.Maps.Configuration
             }
             catch (Exception ex)
             {
+                folder.Add(CreateErrorItem(string.Format("{0}: {1}", TLanguage.GetString(Captions.ConnectionFailed), ex.Message)));
                 Logger.TraceError(ex, ex.Message);
             }
             finally

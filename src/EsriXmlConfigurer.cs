@@ -87,9 +87,8 @@ namespace Lantedor.Platform.Maps.Configuration
                 return null;
             }
 
-            // LoadDescriptor returns null when the file is missing or empty, and the next line
-            // then dereferences it.
-            var descriptor = LoadDescriptor(ServerUrl);
+            // LoadDescriptor returns null when the file is missing or empty, which lists no layers.
+            var descriptor = LoadDescriptor(ServerUrl) ?? new MapDescriptorXml();
             // Each layer becomes one tree item titled by its service URI; every item shares this
             // configurer's UniqueId.
             return Task.FromResult(descriptor.Layers.Select(i => new MapTreeItem(UniqueId) { Title = i.ServiceUri }).AsEnumerable<IMapTreeItem>());

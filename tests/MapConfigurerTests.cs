@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ArcGisServer;
 using Lantedor.Mapping;
 using Lantedor.Mapping.Interface;
 using Lantedor.Platform.Maps.Configuration;
@@ -32,6 +34,19 @@ namespace Lantedor.Platform.Maps.Tests
             Assert.Equal(MapProviderConnectionState.Connected, await configurer.TestCredentials(Transport, User, Password));
             Assert.Equal(MapProviderConnectionState.Failed, await configurer.TestCredentials(Transport, "intruder", "wrong"));
             Assert.Equal(MapProviderConnectionState.Failed, await configurer.TestCredentials("", User, Password));
+
+            // Behind web-tier authentication the web client's own sign-in is what counts.
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(folder, "services"));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "services", "Transport.MapServer.json"), Path.Combine(folder, "services", "Transport.MapServer.json"));
+            File.WriteAllText(Path.Combine(folder, "webtier.json"), $"{{\"{User}\": \"{Password}\"}}");
+            using (var webTier = StandInServer.Start(folder, "http://127.0.0.1:0"))
+            {
+                var url = webTier.Url + "/arcgis/rest/services/Transport/MapServer";
+                Assert.Equal(MapProviderConnectionState.Connected, await Create(url).TestCredentials(url, User, Password));
+            }
+
+            Directory.Delete(folder, true);
         }
 
         [Theory]

@@ -43,6 +43,7 @@ namespace Lantedor.Platform.Maps.Tests
             Assert.Equal(MapProviderConnectionState.Online, await configurer.TestCredentials(m_standIn.Portal, User, Password));
             Assert.Equal(MapProviderConnectionState.Offline, await configurer.TestCredentials(m_standIn.Portal, User, "wrong"));
             Assert.Equal(MapProviderConnectionState.Offline, await configurer.TestCredentials(m_standIn.Portal, " ", " "));
+            Assert.Equal(MapProviderConnectionState.Online, await new EsriPortalConfigurer(Guid.NewGuid()).TestCredentials(m_standIn.Portal, User, Password));
 
             for (var i = 0; i < 3; i++)
             {
@@ -123,6 +124,8 @@ namespace Lantedor.Platform.Maps.Tests
                 $"102 Kml {m_standIn.Server.Url}/files/parcels.kml False wm-zoning",
                 $"103 FeatureService {services}/Utilities/Water/FeatureServer/0 True wm-zoning"
             }, layers.Select(i => $"{i.Index} {i.Layer.Type} {i.Layer.Url} {i.Layer.IsDisplayed} {i.MapId}"));
+            Assert.Null(layers[1].Layer.SubLayers);
+            Assert.Equal("0 !1 3", Visibility(layers[2].Layer.SubLayers));
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Lantedor.Platform.Maps.Tests
         public async Task SavedMaps_ComeBackCheckedWithTheirFoldersAndGiveOrderedLayers()
         {
             var configurer = Create(m_standIn.Services);
-            var saved = new List<IMapTreeItem> { Saved(configurer.UniqueId, "Transport", null, "0", "!1", "2", "3"), Saved(configurer.UniqueId, "Utilities/Water", null) };
+            var saved = new List<IMapTreeItem> { Saved(configurer.UniqueId, "Transport", null, "0", "!1", "2", "3"), Saved(configurer.UniqueId, "Utilities/Water", null), Saved(configurer.UniqueId, "Sewer/Drains", null, "!0") };
 
             var tree = (await configurer.GetFolderTreeForItems(saved)).ToList();
 
@@ -70,6 +70,7 @@ namespace Lantedor.Platform.Maps.Tests
             Assert.Equal((true, false), (utilities.Items[1].IsChecked, utilities.Items[1].IsPartialChecked));
             Assert.Equal((true, true), (transport.IsChecked, transport.IsPartialChecked));
             Assert.Equal((true, true), (utilities.IsChecked, utilities.IsPartialChecked));
+            Assert.Equal("!0", Visibility(utilities.Items[0].Items[0].VisibleLayers));
 
             var layers = await configurer.GetLayers(new List<OrderedMapTreeItem> { new OrderedMapTreeItem(1, transport), new OrderedMapTreeItem(2, utilities.Items[1]) });
 

@@ -78,6 +78,9 @@ namespace Lantedor.Platform.Maps.Tests
             Assert.Equal(MapDescriptorXml.FromXml(File.ReadAllText(path)).Layers.Select(i => i.ServiceUri), items.Select(i => i.Title));
             Assert.All(items, i => Assert.Equal(id, i.Configurer));
             Assert.Empty(await configurer.GetLayers(null));
+
+            File.WriteAllText(path, "");
+            Assert.Empty(await configurer.GetFolderTree());
         }
 
         [Theory]

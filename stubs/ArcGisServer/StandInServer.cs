@@ -1,6 +1,7 @@
 // Stand-in for ArcGIS Server and Portal for ArcGIS: serves the REST requests of the configurers from a data folder.
 // services/ is the catalog (a subfolder is a folder, <Name>.<ServiceType>.json a service), users.json the users
-// ({"name": "password"}; with it every catalog and portal request needs a token), portal.json the portal
+// ({"name": "password"}; with it every catalog and portal request needs a token), webtier.json the users of web-tier
+// authentication (the same form; with it every request needs their HTTP Basic sign-in), portal.json the portal
 // ({"id": org id, "items": [{id, title, type, url, orgid, data}]}). Every answer is computed from those files.
 using System;
 using System.Collections.Concurrent;
@@ -31,6 +32,7 @@ namespace ArcGisServer
         private readonly HttpListener m_listener = new HttpListener();
         private readonly string m_servicesFolder;
         private readonly Dictionary<string, string> m_users;
+        private readonly Dictionary<string, string> m_webTierUsers;
         private readonly JObject m_portal;
         private readonly ConcurrentDictionary<string, string> m_tokens = new ConcurrentDictionary<string, string>();
         private readonly Dictionary<string, int> m_invalidLogins = new Dictionary<string, int>();
@@ -39,6 +41,7 @@ namespace ArcGisServer
         {
             m_servicesFolder = Path.Combine(dataFolder, "services");
             m_users = ReadFile(Path.Combine(dataFolder, "users.json"))?.ToObject<Dictionary<string, string>>();
+            m_webTierUsers = ReadFile(Path.Combine(dataFolder, "webtier.json"))?.ToObject<Dictionary<string, string>>();
             m_portal = ReadFile(Path.Combine(dataFolder, "portal.json"));
             Url = url.TrimEnd('/');
         }
@@ -122,6 +125,14 @@ namespace ArcGisServer
         private void Answer(HttpListenerContext context)
         {
             var request = context.Request;
+            if (m_webTierUsers != null && !SignedIn(request.Headers["Authorization"]))
+            {
+                context.Response.StatusCode = 401;
+                context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"ArcGIS\"");
+                context.Response.Close();
+                return;
+            }
+
             var parameters = HttpUtility.ParseQueryString(request.Url.Query);
             if (request.HasEntityBody)
             {
@@ -147,6 +158,17 @@ namespace ArcGisServer
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        ///     Whether an Authorization header holds the HTTP Basic sign-in of a web-tier user.
+        /// </summary>
+        private bool SignedIn(string authorization)
+        {
+            var sign = authorization?.StartsWith("Basic ") == true
+                ? Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(':', 2)
+                : null;
+            return sign?.Length == 2 && m_webTierUsers.TryGetValue(sign[0], out var password) && password == sign[1];
         }
 
         private JToken Route(string path, NameValueCollection parameters)
