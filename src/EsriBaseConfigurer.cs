@@ -186,15 +186,15 @@ namespace Lantedor.Platform.Maps.Configuration
                     TokenAuthenticationType = TokenAuthenticationType.ArcGISToken,
                 };
 
-                var esriToken = await IdentityManager.Current.GenerateCredentialAsync(url, username, password, generateTokenOptions);
+                var credential = await IdentityManager.Current.GenerateCredentialAsync(url, username, password, generateTokenOptions);
                 // The credential is registered with the shared IdentityManager so that runtime
                 // layers requesting the same server can pick it up without passing the token
                 // explicitly.
-                IdentityManager.Current.AddCredential(esriToken);
+                IdentityManager.Current.AddCredential(credential);
 
                 logger.TraceDebug("Token created successfully for {0} with username {1}", url, username);
 
-                return esriToken.Token;
+                return credential.Token;
             }
             catch (Exception exception)
             {
@@ -375,45 +375,45 @@ namespace Lantedor.Platform.Maps.Configuration
                         }
                     }
 
-                    var subLayers = layers.Where(l => l.ParentLayer != null && l.ParentLayer.ID == layer.ID)
+                    var hasSubLayers = layers.Where(l => l.ParentLayer != null && l.ParentLayer.ID == layer.ID)
                         .Any();
 
 
-                    var portalLayer = CreateLayer((MapTreeItem)parentTreeItem, layer.ID.ToString(), layer.Name, layerPath,
-                        subLayers);
+                    var layerItem = CreateLayer((MapTreeItem)parentTreeItem, layer.ID.ToString(), layer.Name, layerPath,
+                        hasSubLayers);
                     // Children share the parent's visibility list instance, so nested levels check
                     // against the same top-level list.
-                    portalLayer.VisibleLayers = parentTreeItem.VisibleLayers;
-                    portalLayer.CanChangeVisibility = canChangeLayerVisibility;
+                    layerItem.VisibleLayers = parentTreeItem.VisibleLayers;
+                    layerItem.CanChangeVisibility = canChangeLayerVisibility;
 
                     // With no visibility list on a checked parent, every child is checked. With an
                     // empty non-null list, IsChecked is left unchanged.
                     if (parentTreeItem.IsCheckedOrPartialChecked && parentTreeItem.VisibleLayers != null && parentTreeItem.VisibleLayers.Count > 0)
                     {
-                        portalLayer.IsChecked = IsLayerChecked(parentTreeItem.VisibleLayers, layer.ID.ToString());
+                        layerItem.IsChecked = IsLayerChecked(parentTreeItem.VisibleLayers, layer.ID.ToString());
                     }
                     else if (parentTreeItem.IsChecked && parentTreeItem.VisibleLayers == null)
                     {
-                        portalLayer.IsChecked = true;
+                        layerItem.IsChecked = true;
                     }
 
                     // Duplicate IDs, compared case-insensitively, are ignored, so repeated
                     // population does not add the same layer twice.
-                    if (parentTreeItem.Items.Any(i => i.Id.EqualsIgnoreCase(portalLayer.Id)) == false)
+                    if (parentTreeItem.Items.Any(i => i.Id.EqualsIgnoreCase(layerItem.Id)) == false)
                     {
-                        parentTreeItem.Add(portalLayer);
+                        parentTreeItem.Add(layerItem);
 
-                        if (subLayers)
+                        if (hasSubLayers)
                         {
-                            FillSubLayers(portalLayer, layer.ID, layers, canChangeLayerVisibility);
+                            FillSubLayers(layerItem, layer.ID, layers, canChangeLayerVisibility);
 
                             // A checked group whose children are not all fully checked is shown as
                             // partially checked.
-                            if (portalLayer.IsChecked && portalLayer.Items != null)
+                            if (layerItem.IsChecked && layerItem.Items != null)
                             {
-                                if (portalLayer.Items.Any(i => !i.IsChecked || i.IsPartialChecked))
+                                if (layerItem.Items.Any(i => !i.IsChecked || i.IsPartialChecked))
                                 {
-                                    portalLayer.IsPartialChecked = true;
+                                    layerItem.IsPartialChecked = true;
                                 }
                             }
                         }

@@ -181,10 +181,10 @@ namespace Lantedor.Platform.Maps.Configuration
                 var services = jObj.GetServices();
                 if (services != null)
                 { 
-                    foreach (var maps in services)
+                    foreach (var service in services)
                     {
-                        string mapType = maps.Type();
-                        string mapName = maps.Name();
+                        string mapType = service.Type();
+                        string mapName = service.Name();
 
                         if (mapType.IsMapServer() || mapType.IsFeatureServer())
                         {
@@ -258,14 +258,14 @@ namespace Lantedor.Platform.Maps.Configuration
                 var services = jObj.GetServices();
                 if (services != null)
                 {
-                    foreach (var result in services)
+                    foreach (var service in services)
                     {
                         // Saved maps at the root are matched by Id, compared with the service name
                         // ignoring case; inside folders the match is made on Title instead.
-                        IMapTreeItem predefinedMap = maps.FirstOrDefault(m => m.Id.EqualsIgnoreCase(result.Name()));
+                        IMapTreeItem predefinedMap = maps.FirstOrDefault(m => m.Id.EqualsIgnoreCase(service.Name()));
 
-                        string mapType = result.Type();
-                        string mapName = result.Name();
+                        string mapType = service.Type();
+                        string mapName = service.Name();
 
                         if (mapType.IsMapServer() || mapType.IsFeatureServer())
                         {
@@ -464,10 +464,10 @@ namespace Lantedor.Platform.Maps.Configuration
                 var services = jObj.GetServices();
                 if (services != null)
                 {
-                    foreach (var maps in services)
+                    foreach (var service in services)
                     {
-                        string mapType = maps.Type();
-                        string mapName = maps.Name();
+                        string mapType = service.Type();
+                        string mapName = service.Name();
 
                         if (mapType.IsMapServer() || mapType.IsFeatureServer())
                         {
@@ -544,12 +544,12 @@ namespace Lantedor.Platform.Maps.Configuration
                 var services = jObj.GetServices();
                 if (services != null)
                 {
-                    foreach (var result in services)
+                    foreach (var service in services)
                     {
-                        IMapTreeItem predefinedMap = maps.FirstOrDefault(m => m.Title.EqualsIgnoreCase(result.Name()));
+                        IMapTreeItem predefinedMap = maps.FirstOrDefault(m => m.Title.EqualsIgnoreCase(service.Name()));
 
-                        string mapType = result.Type();
-                        string mapName = result.Name();
+                        string mapType = service.Type();
+                        string mapName = service.Name();
 
                         if (mapType.IsMapServer() || mapType.IsFeatureServer())
                         {

@@ -45,10 +45,10 @@ namespace Lantedor.Platform.Maps.Configuration
             // an existing file is never overwritten.
             if (!File.Exists(ServerUrl))
             {
-                MapDescriptorXml emptyDescriptor = CreateDefaultDescriptor();
+                MapDescriptorXml defaultDescriptor = CreateDefaultDescriptor();
                 // Write failures are swallowed, so Initialize still returns true even if no file
                 // was created.
-                SaveDescriptor(emptyDescriptor, ServerUrl);
+                SaveDescriptor(defaultDescriptor, ServerUrl);
             }
 
             Password = password;
@@ -117,12 +117,12 @@ namespace Lantedor.Platform.Maps.Configuration
             {
                 using (StreamReader sr = new StreamReader(filePath))
                 {
-                    var json = sr.ReadToEnd();
-                    if (!string.IsNullOrEmpty(json))
+                    var xml = sr.ReadToEnd();
+                    if (!string.IsNullOrEmpty(xml))
                     {
                         // The file content is parsed as XML; an empty file leaves the descriptor
                         // null instead of failing.
-                        descriptor = MapDescriptorXml.FromXml(json);
+                        descriptor = MapDescriptorXml.FromXml(xml);
                     }
                 }
             }
@@ -149,15 +149,15 @@ namespace Lantedor.Platform.Maps.Configuration
 
         private MapDescriptorXml CreateDefaultDescriptor()
         {
-            MapDescriptorXml emptyDescriptor = new MapDescriptorXml();
+            MapDescriptorXml defaultDescriptor = new MapDescriptorXml();
             var layersXml = new List<LayerDescriptorXml>();
             //Add ESRI street map
-            LayerDescriptorXml imageryLayer = new LayerDescriptorXml
+            LayerDescriptorXml streetMapLayer = new LayerDescriptorXml
             {
                 ServiceUri = @"http://services.arcgisonline.com/ArcGIS/rest/services/World_Street_Map/MapServer",
                 Type = LayerType.CachedMapService
             };
-            layersXml.Add(imageryLayer);
+            layersXml.Add(streetMapLayer);
 
             //weather Radar
             LayerDescriptorXml weatherRadarLayer = new LayerDescriptorXml
@@ -184,12 +184,12 @@ namespace Lantedor.Platform.Maps.Configuration
             layersXml.Add(wmsLayer);
 
             //3D layer
-            LayerDescriptorXml rdcLayer = new LayerDescriptorXml
+            LayerDescriptorXml sceneLayer = new LayerDescriptorXml
             {
                 ServiceUri = @"http://scene.arcgis.com/arcgis/rest/services/Hosted/Buildings_Montreal/SceneServer/layers/0",
                 Type = LayerType.SceneLayer
             };
-            layersXml.Add(rdcLayer);
+            layersXml.Add(sceneLayer);
 
             //WMTS with security
             LayerDescriptorXml wmtsLayersXml = new LayerDescriptorXml
@@ -203,12 +203,12 @@ namespace Lantedor.Platform.Maps.Configuration
             layersXml.Add(wmtsLayersXml);
 
             // The starting view is 8000 at latitude -37.0 and longitude 174.80, shown in 3D.
-            emptyDescriptor.InitialAltitude = 8000;
-            emptyDescriptor.InitialLatitude = -37.0;
-            emptyDescriptor.InitialLongitude = 174.80;
-            emptyDescriptor.Layers = layersXml;
-            emptyDescriptor.Type = EsriMapType.MapType3D;
-            return emptyDescriptor;
+            defaultDescriptor.InitialAltitude = 8000;
+            defaultDescriptor.InitialLatitude = -37.0;
+            defaultDescriptor.InitialLongitude = 174.80;
+            defaultDescriptor.Layers = layersXml;
+            defaultDescriptor.Type = EsriMapType.MapType3D;
+            return defaultDescriptor;
         }
 
         #endregion Private methods
