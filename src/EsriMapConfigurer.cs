@@ -220,8 +220,7 @@ namespace Lantedor.Platform.Maps.Configuration
             var layers = new List<OrderedEsriLayer>();
             foreach (var map in maps)
             {
-                var baseLayer = await GetLayer(map.Item);
-                var layer = baseLayer;
+                var layer = await GetLayer(map.Item);
                 if (layer != null)
                 {
                     layer.IsInDesignMode = IsInDesignMode;

@@ -301,7 +301,7 @@ namespace Lantedor.Platform.Maps.Configuration
             // requested maps. The reference comparison matters because the keys were just swapped
             // to the caller's objects above. Every other entry becomes a default pair with a null
             // key, and the check below skips it.
-            foreach (var mapViewModel in m_mapViewModels.Select(i => maps.Any(j => (object)j == (object)i.Key) ? i : default(KeyValuePair<OrderedMapTreeItem, WebMapViewModel>)).ToList())
+            foreach (var mapViewModel in m_mapViewModels.Select(i => maps.Any(j => j == i.Key) ? i : default(KeyValuePair<OrderedMapTreeItem, WebMapViewModel>)).ToList())
             {
                 if (mapViewModel.Key != null && mapViewModel.Value != null)
                 {
