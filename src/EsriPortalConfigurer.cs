@@ -108,12 +108,12 @@ namespace Lantedor.Platform.Maps.Configuration
             var newItems = new List<IMapTreeItem>();
             foreach (var item in maps)
             {
-                var set = SelectAllLayers(item);
+                var all = SelectAllLayers(item);
                 if (item.VisibleLayers != null && item.VisibleLayers.Count > 0)
                 {
                     // A map is checked if SelectAllLayers reports true, or if any saved layer or
                     // sublayer is visible.
-                    item.IsChecked = set || item.VisibleLayers.Any(l => l.IsVisible || (l.SubLayers != null && l.SubLayers.Any(j => j.IsVisible)));
+                    item.IsChecked = all || item.VisibleLayers.Any(l => l.IsVisible || (l.SubLayers != null && l.SubLayers.Any(j => j.IsVisible)));
                     if (item.IsChecked)
                     {
                         // A checked map with any hidden layer or sublayer is shown as partly
@@ -128,7 +128,7 @@ namespace Lantedor.Platform.Maps.Configuration
                 {
                     // With no saved visibility, the result of SelectAllLayers alone decides the
                     // checked state.
-                    item.IsChecked = set;
+                    item.IsChecked = all;
                 }
                 item.Type = MapTreeItemType.Map;
                 // Each subscription made here is undone in Dispose, but only for maps that reached
